@@ -102,9 +102,9 @@ namespace DevelopmentTools {
 								}
 								// PART 2: search for last ">" or its alternative
 								int lastIndexOf = xml.LastIndexOf(newLine);
-								// Takes the text after the last line break, skipping two
-								// characters to match a "\r\n" break.
-								string temp = xml.Substring(lastIndexOf + 2);
+								// Takes the text after the last line break, skipping the
+								// break found in PART 1, one or two characters.
+								string temp = xml.Substring(lastIndexOf + newLine.Length);
 								// Split length minus one is the number of occurrences, e.g. "<a>"
 								// gives 1 and 1.
 								int count1 = temp.Split('<').Length - 1;
