@@ -21,11 +21,16 @@ namespace DevelopmentTools.Tests
             MenuButton item = plugin.GetMenuItems(profile).Single().Children.Single(child => child.Text == tool);
             var messages = new List<KeyValuePair<string, string>>();
             ExceptionDispatchInfo failure = null;
+            // Forms left to the finalizer crash Mono's exit, where an owned form lays out its
+            // finalized owner: the test disposes each form it saw, owned forms first.
+            var seen = new List<Form>();
             // Two timers: one of Mono's timers doesn't tick again while its own handler runs, and
             // driving a dialog may open message boxes.
             var answer = new Timer { Interval = 50 };
             answer.Tick += (sender, e) => {
                 Form top = Application.OpenForms.Cast<Form>().LastOrDefault();
+                if (top != null && !seen.Contains(top))
+                    seen.Add(top);
                 if (IsMessageBox(top)) {
                     var text = top.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
                     messages.Add(new KeyValuePair<string, string>(top.Text, (string)text.GetValue(top)));
@@ -41,6 +46,8 @@ namespace DevelopmentTools.Tests
                 if (top == null || !top.Modal || IsMessageBox(top) || IsFileDialog(top))
                     return;
                 driver.Stop();
+                seen.Remove(top);
+                seen.Insert(0, top);
                 try {
                     drive(top);
                 } catch (Exception ex) {
@@ -57,6 +64,8 @@ namespace DevelopmentTools.Tests
                 answer.Dispose();
                 driver.Dispose();
                 plugin.Dispose();
+                for (int i = seen.Count - 1; i >= 0; i--)
+                    seen[i].Dispose();
             }
             if (failure != null)
                 failure.Throw();
