@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using SMath.Manager;
@@ -16,6 +17,7 @@ namespace DevelopmentTools.Tests
         /// <summary>Caption and text of each message box answered, in order.</summary>
         public static List<KeyValuePair<string, string>> Pick(string tool, Action<Form> drive = null, string fileName = null, SessionProfile profile = null)
         {
+            profile = profile ?? new SessionProfile();
             var plugin = new Implementer();
             plugin.Initialize();
             MenuButton item = plugin.GetMenuItems(profile).Single().Children.Single(child => child.Text == tool);
@@ -24,15 +26,15 @@ namespace DevelopmentTools.Tests
             // Forms left to the finalizer crash Mono's exit, where an owned form lays out its
             // finalized owner: the test disposes each form it saw, owned forms first.
             var seen = new List<Form>();
-            // Two timers: one of Mono's timers doesn't tick again while its own handler runs, and
-            // driving a dialog may open message boxes.
+            // Two timers, so that the message boxes that a driven dialog opens are answered while
+            // the driver's handler still runs.
             var answer = new Timer { Interval = 50 };
             answer.Tick += (sender, e) => {
                 Form top = Application.OpenForms.Cast<Form>().LastOrDefault();
                 if (top != null && !seen.Contains(top))
                     seen.Add(top);
                 if (IsMessageBox(top)) {
-                    var text = top.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                    var text = top.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                     messages.Add(new KeyValuePair<string, string>(top.Text, (string)text.GetValue(top)));
                     Button(top, "OK").PerformClick();
                 } else if (IsFileDialog(top)) {
