@@ -91,7 +91,7 @@ namespace SMath.Manager
         // Binary operators by level, lowest precedence first; "^" and the unary ones bind tighter.
         private static readonly string[] BinaryLevels = { ":", "=", "<>≤≥≠≡", "&|¤", "+-", "*/†" };
         private const string Prefix = "-¬±∓";
-        private const string OperatorChars = ":=<>≤≥≠≡&|¤+-*/†¬±∓^!";
+        private static readonly string OperatorChars = string.Concat(BinaryLevels) + Prefix + "^!";
 
         public static Term[] ToTerms(string expression)
         {
