@@ -77,7 +77,7 @@ namespace DevelopmentTools
                 // Add throws on a duplicate key, so a built-in function whose text matches one of
                 // these symbols makes the constructor fail.
                 BuiltInTerms.Add("{", new KeyValuePair<string, List<int>>("Brackets.LeftInvisible", new List<int>(new int[] { 1 })));    // Brackets
-                BuiltInTerms.Add("(", new KeyValuePair<string, List<int>>("Brackets.LeftInvisible", new List<int>(new int[] { 1 })));
+                BuiltInTerms.Add("(", new KeyValuePair<string, List<int>>("Brackets.LeftVisible", new List<int>(new int[] { 1 })));
                 BuiltInTerms.Add("}", new KeyValuePair<string, List<int>>("Brackets.RightInvisible", new List<int>(new int[] { 1 })));
                 BuiltInTerms.Add(")", new KeyValuePair<string, List<int>>("Brackets.RightVisible", new List<int>(new int[] { 1 })));
 
@@ -156,7 +156,7 @@ namespace DevelopmentTools
                         if (BuiltInTerms.ContainsKey(terms[i].Text) && (BuiltInTerms[terms[i].Text].Value.Contains(terms[i].ArgsCount) || BuiltInTerms[terms[i].Text].Value.Contains(-1)))
                             result += string.Format("{0}.Add(new Term({1}, TermType.{2}, {3})){4}", textBox2.Text, BuiltInTerms[terms[i].Text].Key, terms[i].Type, terms[i].ArgsCount, Environment.NewLine);
                         else
-                            result += string.Format("{0}.Add(new Term(\"{1}\", TermType.{2}, {3})){4}", textBox2.Text, terms[i].Text.Replace("\"", @"\"""), terms[i].Type, terms[i].ArgsCount, Environment.NewLine);
+                            result += string.Format("{0}.Add(new Term(\"{1}\", TermType.{2}, {3})){4}", textBox2.Text, terms[i].Text.Replace("\"", "\"\""), terms[i].Type, terms[i].ArgsCount, Environment.NewLine);
                     }
                     result += string.Format("{0}", Environment.NewLine);
                     result += string.Format("Dim {0} As Term() = {1}.ToArray", textBox3.Text, textBox2.Text);

@@ -138,6 +138,7 @@ namespace DevelopmentTools {
 													}
 												} else {
 													MessageBox.Show("Operation aborted: Found unexpected closing tag.\n\nPlease contact the developper or the community.", "What's wrong with you?", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+													args.CurrentRegions = new RegionBase[0];
 													return;
 												}
 											}

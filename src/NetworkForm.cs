@@ -35,6 +35,7 @@ namespace DevelopmentTools
 			// away.
 			var networkAvailabilityTimer = new Timer {Interval = 5000, Enabled = true};
 			networkAvailabilityTimer.Tick += NetworkAvailabilityTimerEnd;
+			FormClosed += (sender, e) => networkAvailabilityTimer.Dispose();
 			CheckNetworkAvailability();
 		}
 		
@@ -59,6 +60,13 @@ namespace DevelopmentTools
 			// returns.
 			richTextBox1.Update();
 			try {
+				if (uriScheme == "ftp") {
+					// An FTP server sends no HTTP headers: its status and banner are listed instead.
+					using (var ftpWebResponse = (FtpWebResponse)WebRequest.Create(textBox2.Text).GetResponse()) {
+						richTextBox1.Text = string.Format("Response Status Code: {0}{1}Server: {2}", ftpWebResponse.StatusCode, Environment.NewLine, ftpWebResponse.BannerMessage).TrimEnd('\r', '\n');
+					}
+					return;
+				}
 				var httpWebRequest = (HttpWebRequest)WebRequest.Create(textBox2.Text);
 				string infos = string.Empty;
 				// Error status codes throw a WebException here, and the catch shows its message
@@ -87,10 +95,11 @@ namespace DevelopmentTools
 		
 		void Button3Click(object sender, EventArgs e)
 		{
-			var dlg = new SaveFileDialog();
-			dlg.Filter = "Text files|*.txt";
-			if (dlg.ShowDialog() == DialogResult.OK) {
-				File.WriteAllText(dlg.FileName, OutputInfos());
+			using (var dlg = new SaveFileDialog()) {
+				dlg.Filter = "Text files|*.txt";
+				if (dlg.ShowDialog() == DialogResult.OK) {
+					File.WriteAllText(dlg.FileName, OutputInfos());
+				}
 			}
 		}
 		

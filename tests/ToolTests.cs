@@ -28,7 +28,7 @@ namespace DevelopmentTools.Tests
         [Fact]
         public void MathToTermsWritesTheCodeThatBuildsAnExpression()
         {
-            string csharp = null, vb = null, afterRefusal = null;
+            string csharp = null, vb = null, brackets = null, afterRefusal = null;
             var messages = Host.Pick("Math ⇨ Terms", form => {
                 Host.Find<TextBox>(form, "textBox1").Text = "f(x):sin(x)^2+max(x,1,2)";
                 Host.Click(form, "button1");
@@ -36,6 +36,9 @@ namespace DevelopmentTools.Tests
                 Host.Find<ComboBox>(form, "comboBox1").SelectedIndex = 1;
                 Host.Click(form, "button1");
                 vb = Host.Find<RichTextBox>(form, "richTextBox1").Text;
+                Host.Find<TextBox>(form, "textBox1").Text = "(a+\"b\")*2";
+                Host.Click(form, "button1");
+                brackets = Host.Find<RichTextBox>(form, "richTextBox1").Text;
                 // A keyword of the chosen language is no List name.
                 Host.Find<TextBox>(form, "textBox2").Text = "Dim";
                 Host.Find<TextBox>(form, "textBox1").Text = "a+b";
@@ -62,8 +65,11 @@ namespace DevelopmentTools.Tests
                 "Term[] tArray = tList.ToArray();"), csharp);
             Assert.StartsWith("Dim tList As New List(Of Term)", vb);
             Assert.EndsWith("Dim tArray As Term() = tList.ToArray", vb);
+            // VB doubles a quote within a string.
+            Assert.Contains("tList.Add(new Term(\"\"\"b\"\"\", TermType.Operand, 0))", brackets);
+            Assert.Contains("tList.Add(new Term(Brackets.LeftVisible, TermType.Bracket, 1))", brackets);
             Assert.Equal("Please choose a valid List name.", messages.Single().Value);
-            Assert.Equal(vb, afterRefusal);
+            Assert.Equal(brackets, afterRefusal);
         }
 
         [Fact]
@@ -146,7 +152,17 @@ namespace DevelopmentTools.Tests
                 context.Response.Close();
             });
             server.Start();
-            string report = null;
+            var ftp = new TcpListener(IPAddress.Loopback, 0);
+            ftp.Start();
+            var ftpServer = new Thread(() => {
+                try {
+                    ServeOneFile(ftp);
+                } catch (SocketException) {
+                    // No request came before the listener stopped.
+                }
+            });
+            ftpServer.Start();
+            string report = null, ftpReport = null;
             bool copy = false, save = false;
             try {
                 Host.Pick("Network analyzer", form => {
@@ -155,15 +171,59 @@ namespace DevelopmentTools.Tests
                     report = Host.Find<RichTextBox>(form, "richTextBox1").Text;
                     copy = Host.Find<Button>(form, "button2").Enabled;
                     save = Host.Find<Button>(form, "button3").Enabled;
+                    Host.Find<TextBox>(form, "textBox2").Text = string.Format("ftp://127.0.0.1:{0}/file.txt", ((IPEndPoint)ftp.LocalEndpoint).Port);
+                    Host.Click(form, "button1");
+                    ftpReport = Host.Find<RichTextBox>(form, "richTextBox1").Text;
                 });
             } finally {
                 server.Join(5000);
                 listener.Close();
+                ftp.Stop();
+                ftpServer.Join(5000);
             }
 
             Assert.StartsWith("Response Status Code: OK", report);
             Assert.Contains("X-Test: local", report);
             Assert.True(copy && save);
+            Assert.StartsWith("Response Status Code: ", ftpReport);
+            Assert.Contains("Server: 220 local FTP", ftpReport);
+        }
+
+        /// <summary>A local FTP server that greets, logs anyone in and sends one file.</summary>
+        private static void ServeOneFile(TcpListener ftp)
+        {
+            var data = new TcpListener(IPAddress.Loopback, 0);
+            using (TcpClient client = ftp.AcceptTcpClient())
+            using (var reader = new StreamReader(client.GetStream()))
+            using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" }) {
+                writer.WriteLine("220 local FTP");
+                string command;
+                while ((command = reader.ReadLine()) != null) {
+                    string verb = command.Split(' ')[0];
+                    if (verb == "USER") {
+                        writer.WriteLine("331 Password");
+                    } else if (verb == "PASS") {
+                        writer.WriteLine("230 Logged in");
+                    } else if (verb == "PWD") {
+                        writer.WriteLine("257 \"/\"");
+                    } else if (verb == "PASV") {
+                        data.Start();
+                        int port = ((IPEndPoint)data.LocalEndpoint).Port;
+                        writer.WriteLine("227 Passive (127,0,0,1,{0},{1})", port / 256, port % 256);
+                    } else if (verb == "RETR") {
+                        writer.WriteLine("150 Sending");
+                        using (TcpClient transfer = data.AcceptTcpClient())
+                            transfer.GetStream().Write(new byte[] { 65, 10 }, 0, 2);
+                        writer.WriteLine("226 Sent");
+                    } else if (verb == "QUIT") {
+                        writer.WriteLine("221 Bye");
+                        break;
+                    } else {
+                        writer.WriteLine("200 OK");
+                    }
+                }
+            }
+            data.Stop();
         }
 
         [Fact]
