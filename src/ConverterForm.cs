@@ -57,19 +57,15 @@ namespace DevelopmentTools
             }
             
             {
-                var type = typeof(SM.Functions);
-                var fields = type.GetProperties();
-                foreach (var field in fields)
+                foreach (var property in typeof(SM.Functions).GetProperties())
                 {
-                    // For a static property the target object is ignored, so passing the
-                    // PropertyInfo itself still reads the value.
-                    string name = field.GetValue(field, null).ToString();
+                    string name = property.GetValue(null, null).ToString();
                     if (BuiltInTerms.ContainsKey(name))
                     {
                         // KeyValuePair is immutable, so the pair is rebuilt around the same count
                         // list. Only names gathered from the built-in functions get a constant
                         // here; any others keep an empty key.
-                        BuiltInTerms[name] = new KeyValuePair<string, List<int>>("Functions." + field.Name, BuiltInTerms[name].Value);
+                        BuiltInTerms[name] = new KeyValuePair<string, List<int>>("Functions." + property.Name, BuiltInTerms[name].Value);
                     }
                 }
             }
