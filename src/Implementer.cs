@@ -101,16 +101,16 @@ namespace DevelopmentTools {
 									newLine += xml[endOfHeader + 1].ToString();
 								}
 								// PART 2: search for last ">" or its alternative
-								int lastIndexOf = xml.LastIndexOf(newLine);
+								int lastNewLineIndex = xml.LastIndexOf(newLine);
 								// Takes the text after the last line break, skipping the
 								// break found in PART 1, one or two characters.
-								string temp = xml.Substring(lastIndexOf + newLine.Length);
+								string lastLine = xml.Substring(lastNewLineIndex + newLine.Length);
 								// Split length minus one is the number of occurrences, e.g. "<a>"
 								// gives 1 and 1.
-								int count1 = temp.Split('<').Length - 1;
-								int count2 = temp.Split('>').Length - 1;
+								int leftAngleCount = lastLine.Split('<').Length - 1;
+								int rightAngleCount = lastLine.Split('>').Length - 1;
 								// PART 3: if different counts -> truncating eventual wrong data
-								if (count1 != count2) {
+								if (leftAngleCount != rightAngleCount) {
 									// An unbalanced last line means a tag was cut mid-way. Cutting
 									// from the last '<' drops it, e.g. "</math><reg" becomes
 									// "</math>".
@@ -158,16 +158,16 @@ namespace DevelopmentTools {
 									return;
 								}
 								// PART 5: recovering corrupted color codes
-								System.Text.RegularExpressions.Match regexM1 = System.Text.RegularExpressions.Regex.Match(xml, "color=\"#([0-9a-fA-F]{5})\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+								System.Text.RegularExpressions.Match corruptedColorMatch = System.Text.RegularExpressions.Regex.Match(xml, "color=\"#([0-9a-fA-F]{5})\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 								// IgnoreCase also lets this five-digit pattern match inside
 								// bgColor attributes.
-								if (regexM1.Success) {
+								if (corruptedColorMatch.Success) {
 									MessageBox.Show("Corrupted color codes found.", "WARNING", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 								}
 								// PART 6: append eventual missing closing tags
-								if (openProps.Count > 0 || regexM1.Success) {
+								if (openProps.Count > 0 || corruptedColorMatch.Success) {
 									MessageBox.Show("Please wait while your SMath file is being restored.", "WARNING", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-									if (regexM1.Success) {
+									if (corruptedColorMatch.Success) {
 										// The leading space keeps " color=" from matching inside
 										// "bgColor=". Foreground codes become black, and
 										// background codes become white.
