@@ -34,7 +34,7 @@ namespace DevelopmentTools
 			// network is available. The first tick comes after 5 seconds, so one check runs right
 			// away.
 			var networkAvailabilityTimer = new Timer {Interval = 5000, Enabled = true};
-			networkAvailabilityTimer.Tick += NetworkAvailabilityTimerEnd;
+			networkAvailabilityTimer.Tick += NetworkAvailabilityTimerTick;
 			FormClosed += (sender, e) => networkAvailabilityTimer.Dispose();
 			CheckNetworkAvailability();
 		}
@@ -112,7 +112,7 @@ namespace DevelopmentTools
 		}
 
 		#region Helpers
-		void NetworkAvailabilityTimerEnd(object sender, EventArgs e)
+		void NetworkAvailabilityTimerTick(object sender, EventArgs e)
 		{
 			CheckNetworkAvailability();
 		}
